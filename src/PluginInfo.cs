@@ -3,7 +3,7 @@ namespace SyveTo
     public static class PluginInfo
     {
         /// <summary>
-        /// These values repeat the literals in the BepInPlugin attribute and must be kept in step.
+        /// The BepInPlugin attribute and the Harmony id use these values; the version in the log texts must be kept in step.
         /// </summary>
         public const string PLUGIN_GUID    = "com.garriren.syveto";
         public const string PLUGIN_NAME    = "SyveTo";

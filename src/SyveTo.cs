@@ -11,7 +11,7 @@ using UnityEngine;
 
 namespace SyveTo
 {
-    [BepInPlugin("com.garriren.syveto", "SyveTo", "1.0.1")]
+    [BepInPlugin(PluginInfo.PLUGIN_GUID, PluginInfo.PLUGIN_NAME, PluginInfo.PLUGIN_VERSION)]
     public class SyveToPlugin : BaseUnityPlugin
     {
         public static SyveToPlugin Instance;
@@ -54,7 +54,7 @@ namespace SyveTo
             // empty setup leaves the game's text setters untouched.
             if (!Ready) return;
 
-            var harmony = new Harmony("com.garriren.syveto");
+            var harmony = new Harmony(PluginInfo.PLUGIN_GUID);
             harmony.PatchAll(typeof(SyveToPlugin).Assembly);
             Log.LogInfo("SyveTo 1.0.1 ready | File: " + ActiveFile + " | Entries: " + Exact.Count);
         }
