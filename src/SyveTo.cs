@@ -253,7 +253,7 @@ namespace SyveTo
         /// Patches the text setter of each listed type that exists at runtime; absent types such as
         /// TextMeshPro are skipped rather than failing.
         /// </summary>
-        static System.Collections.Generic.IEnumerable<System.Reflection.MethodBase> TargetMethods()
+        static IEnumerable<MethodBase> TargetMethods()
         {
             string[] typeNames = { "UnityEngine.UI.Text", "TMPro.TMP_Text", "UnityEngine.TextMesh" };
             for (int i = 0; i < typeNames.Length; i++)
