@@ -22,7 +22,7 @@ public class SyveToTests : IDisposable
     {
         Console.SetOut(console);
         // Each test's Awake patches the setters again; drop the patches so they never stack.
-        new Harmony("com.garriren.syveto").UnpatchAll("com.garriren.syveto");
+        new Harmony(PluginInfo.PLUGIN_GUID).UnpatchAll(PluginInfo.PLUGIN_GUID);
         Directory.Delete(game, true);
     }
 
